@@ -110,9 +110,10 @@ namespace IFV_Auto_Update
             try
             {
 
+                string urlUpdate = preferencia("urlUpdate=", "https://updates.example/", @"C:\GalnetixForView\IFV2_Prefs.txt");
                 using (WebClient myWebClient = new WebClient())
                 {
-                    myWebClient.DownloadFile("https://updates.example/version.txt", "versionupdate.txt");
+                    myWebClient.DownloadFile(urlUpdate + "version.txt", "versionupdate.txt");
                 }
                 List<String> arrLine = TXT_leer_lineas_archivoSolo("versionupdate.txt");
                 // Lines are read by position, not by key: version.txt must list IFV, IFC,
@@ -229,9 +230,10 @@ namespace IFV_Auto_Update
             try
             {
                 //Conector para la actualizacion de versiones de detectores en concreto
+                string urlUpdate = preferencia("urlUpdate=", "https://updates.example/", @"C:\GalnetixForView\IFV2_Prefs.txt");
                 using (WebClient myWebClient = new WebClient())
                 {
-                    myWebClient.DownloadFile("https://updates.example/versionDriver.txt", "versionDriverupdate.txt");
+                    myWebClient.DownloadFile(urlUpdate + "versionDriver.txt", "versionDriverupdate.txt");
                 }
                 //Versiones nuevas
                 List<String> arrLine = TXT_leer_lineas_archivoSolo("versionDriverupdate.txt");
@@ -315,10 +317,8 @@ namespace IFV_Auto_Update
 
                 var file = @"C:\Program Files\Carestream\DIP\bin\Carestream.Integration.GUI.Framework.exe";
                 string CSHVersion = VersionInstalada(file);
-                // This is an ordinal string comparison, not a Version comparison: "10.0" sorts
-                // before "9.0", so a newer installed driver can still be flagged "true". If the
-                // download failed, SoloVersiones is empty and indexing it throws.
-                Int32 compareVersion = CSHVersion.CompareTo(SoloVersiones[1]);
+                // If the download failed, SoloVersiones is empty and indexing it throws.
+                Int32 compareVersion = new Version(CSHVersion.Replace(",", ".").Replace(" ", "")).CompareTo(new Version(SoloVersiones[1]));
                 string ResultadoComparaVersion = "false";
                 if (compareVersion < 0) ResultadoComparaVersion = "true";
 
@@ -331,7 +331,7 @@ namespace IFV_Auto_Update
             {
                 var file = @"C:\VIVIX_SDK\Tools\ViVIX Setup\VIVIX_Setup.exe";
                 string VWVersion = VersionInstalada(file);
-                Int32 compareVersion = VWVersion.CompareTo(SoloVersiones[2]);
+                Int32 compareVersion = new Version(VWVersion.Replace(",", ".").Replace(" ", "")).CompareTo(new Version(SoloVersiones[2]));
                 string ResultadoComparaVersion = "false";
                 if (compareVersion < 0) ResultadoComparaVersion = "true";
 
@@ -341,7 +341,7 @@ namespace IFV_Auto_Update
 
                 var file2 = @"C:\XIPL\STUDIO_X64\XIPL.STUDIO.exe";
                 string XIPLVersion = VersionInstalada(file2);
-                Int32 compareVersion2 = XIPLVersion.CompareTo(SoloVersiones[3]);
+                Int32 compareVersion2 = new Version(XIPLVersion.Replace(",", ".").Replace(" ", "")).CompareTo(new Version(SoloVersiones[3]));
                 string ResultadoComparaVersion2 = "false";
                 if (compareVersion2 < 0) ResultadoComparaVersion2 = "true";
 
@@ -374,9 +374,14 @@ namespace IFV_Auto_Update
                 };
                 myProcess.Start();
 
-                // Standard output is redirected but never read, so a child that writes a lot can
-                // fill the pipe and block, and WaitForExit then waits forever. The exit code is
-                // not checked: true only means the process started and ended.
+                // Standard output is read line by line into the log before waiting, so a child
+                // that writes a lot can't fill the pipe and block. The exit code is not checked:
+                // true only means the process started and ended.
+                string linea;
+                while ((linea = myProcess.StandardOutput.ReadLine()) != null)
+                {
+                    padre.Log(padre.negra, padre.negra, linea);
+                }
                 myProcess.WaitForExit();
 
 
@@ -399,9 +404,8 @@ namespace IFV_Auto_Update
             //Now Create all of the directories
             foreach (string dirPath in Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
             {
-                // String Replace swaps every occurrence of sourcePath, not only the leading one,
-                // so a path that repeats that text maps to the wrong place.
-                Directory.CreateDirectory(dirPath.Replace(sourcePath, targetPath));
+                // Only the leading sourcePath is swapped, so a path that repeats that text keeps it.
+                Directory.CreateDirectory(targetPath + dirPath.Substring(sourcePath.Length));
             }
 
             //Copy all the files & Replaces any files with the same name
@@ -409,7 +413,7 @@ namespace IFV_Auto_Update
             {
                 // Existing files are overwritten; files already in the target that are not in the
                 // source are left alone.
-                File.Copy(newPath, newPath.Replace(sourcePath, targetPath), true);
+                File.Copy(newPath, targetPath + newPath.Substring(sourcePath.Length), true);
 
             }
         }
