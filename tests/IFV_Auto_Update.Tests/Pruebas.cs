@@ -44,14 +44,19 @@ namespace IFV_Auto_Update.Tests
             File.WriteAllText(Prefs, prefs + "urlUpdate=" + new Uri(carpeta + "/").AbsoluteUri + "\n");
         }
 
+        static RichTextBox Registro(IFV_Auto_Update form)
+        {
+            return form.Controls.OfType<RichTextBox>().Single();
+        }
+
         static string Texto(IFV_Auto_Update form)
         {
-            return form.Controls.OfType<RichTextBox>().Single().Text;
+            return Registro(form).Text;
         }
 
         static bool EnRojo(IFV_Auto_Update form, string texto)
         {
-            RichTextBox registro = form.Controls.OfType<RichTextBox>().Single();
+            RichTextBox registro = Registro(form);
             int i = registro.Text.IndexOf(texto);
             if (i < 0) return false;
             registro.Select(i, texto.Length);
