@@ -286,7 +286,7 @@ namespace IFV_Auto_Update
                         }
                         catch (Exception e)
                         {
-                            Console.WriteLine(e.Message.ToString());
+                            Console.WriteLine(e.Message);
                         }
                     }
                 }
@@ -388,7 +388,7 @@ namespace IFV_Auto_Update
             }
             catch (Exception e)
             {
-                padre.Log(padre.negra, padre.rojo, "Error trying to obtain execute process--->" + e.Message.ToString());
+                padre.Log(padre.negra, padre.rojo, "Error trying to obtain execute process--->" + e.Message);
                 Sal = false;
             }
             return Sal;
@@ -449,7 +449,7 @@ namespace IFV_Auto_Update
             catch (System.Exception e)
             {
                 Sal = false;
-                Console.WriteLine("ERROR--> CopioArchivoConDirectorio(): " + e.Message.ToString());
+                Console.WriteLine("ERROR--> CopioArchivoConDirectorio(): " + e.Message);
             }
             return Sal;
         }

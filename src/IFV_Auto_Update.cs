@@ -44,7 +44,7 @@ namespace IFV_Auto_Update
             }
             catch (Exception e)
             {
-                Log(negra, rojo, "Error trying to obtain detector drivers--->" + e.Message.ToString());
+                Log(negra, rojo, "Error trying to obtain detector drivers--->" + e.Message);
             }
         }
 
