@@ -204,7 +204,7 @@ namespace IFV_Auto_Update
         {
             List<Boolean> ListaBooleana = new List<Boolean>();
             string Detector = preferencia("DetectorType=", "HolaMundo", @"C:\GalnetixForView\GalnetixForAcquire\FlAcqForGalnetixConf.txt").Trim();
-            bool ITHALES = false, ICSH = false, IViworks = false;
+            bool ITHALES = false, ICSH = false, IVieworks = false;
             // Detector codes map as 0 to Thales, 2 or 3 to CSH, 4 or 5 to VW; any other value,
             // including a missing file, gives three false flags.
             if (Detector.Equals("0"))
@@ -212,10 +212,10 @@ namespace IFV_Auto_Update
             else if (Detector.Equals("2") || Detector.Equals("3"))
                 ICSH = true;
             else if (Detector.Equals("4") || Detector.Equals("5"))
-                IViworks = true;
+                IVieworks = true;
             ListaBooleana.Add(ITHALES);
             ListaBooleana.Add(ICSH);
-            ListaBooleana.Add(IViworks);
+            ListaBooleana.Add(IVieworks);
 
 
 
@@ -517,7 +517,7 @@ namespace IFV_Auto_Update
 
         public static void ExtraigoZip_SP(String Zipfile_source, String unzipFolder_destiny)
         {
-            var culturalActual = Thread.CurrentThread.CurrentCulture;
+            var culturaActual = Thread.CurrentThread.CurrentCulture;
 
             try
             {
@@ -533,7 +533,7 @@ namespace IFV_Auto_Update
             }
             finally
             {
-                Thread.CurrentThread.CurrentCulture = culturalActual;
+                Thread.CurrentThread.CurrentCulture = culturaActual;
             }
         }
     }
