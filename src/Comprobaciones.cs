@@ -31,7 +31,7 @@ namespace IFV_Auto_Update
             {
                 string line;
                 // Read the file line by line.
-                System.IO.StreamReader file = new StreamReader(ruta, Encoding.GetEncoding("iso-8859-1"));
+                StreamReader file = new StreamReader(ruta, Encoding.GetEncoding("iso-8859-1"));
                 while ((line = file.ReadLine()) != null)
                 {
                     // Every matching line overwrites the previous one, so the last occurrence in
@@ -441,12 +441,12 @@ namespace IFV_Auto_Update
                     {
                         acumulo = acumulo + arrLine[i] + @"\";
                     }
-                    System.IO.Directory.CreateDirectory(Pathdestino + @"\" + acumulo);
+                    Directory.CreateDirectory(Pathdestino + @"\" + acumulo);
                 }
                 File.Copy(Pathorigen + @"\" + NombreArchivo, Pathdestino + @"\" + NombreArchivo, true);
 
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 Sal = false;
                 Console.WriteLine("ERROR--> CopioArchivoConDirectorio(): " + e.Message);
@@ -459,7 +459,7 @@ namespace IFV_Auto_Update
         public static void AñadoPref(String nuevaPref, string ruta)
         {
             string texto = " ";
-            using (System.IO.StreamReader sr = new StreamReader(@ruta, Encoding.GetEncoding("iso-8859-1")))
+            using (StreamReader sr = new StreamReader(ruta, Encoding.GetEncoding("iso-8859-1")))
             {
                 texto = sr.ReadToEnd();
                 sr.Close();
@@ -470,7 +470,7 @@ namespace IFV_Auto_Update
 
             try
             {
-                using (FileStream fs = new FileStream(@ruta, FileMode.Open))
+                using (FileStream fs = new FileStream(ruta, FileMode.Open))
                 {
                     using (StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("iso-8859-1")))
                     {
